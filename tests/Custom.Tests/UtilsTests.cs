@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Custom.Tests
 {
+    [Collection("Config")]
     public class UtilsTests : IDisposable
     {
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "custom-tests-" + Guid.NewGuid().ToString("N"));
