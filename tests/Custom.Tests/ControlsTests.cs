@@ -79,7 +79,7 @@ namespace Custom.Tests
             frm.ResetRibbon += (s, e) => { raised++; Assert.Equal("bob@example.com", e.Api.Username); };
             frm.Show();
             find<TextBox>(frm, "tbUsername").Text = "";
-            var texts = TestEnv.Answer(DialogResult.OK, () => find<Button>(frm, "btnSave").PerformClick());
+            var texts = TestEnv.Answer(() => find<Button>(frm, "btnSave").PerformClick(), t => t.Count == 1, DialogResult.OK);
             Assert.Equal(new[] { "Please enter your username." }, texts);
             Assert.False(File.Exists(ini));
             Assert.True(frm.Visible);

@@ -54,32 +54,39 @@ namespace Custom.Tests
         }
 
         /// <summary>
-        /// Answers every MessageBox shown while the action runs (and until the wait holds) and
-        /// returns their texts.
+        /// Runs the action, pumping until waitFor holds for the texts of the MessageBoxes shown so
+        /// far; the n-th box gets the n-th answer (the last one repeats).
         /// </summary>
-        public static List<string> Answer(DialogResult answer, Action action, Func<bool> waitFor = null)
+        public static List<string> Answer(Action action, Func<List<string>, bool> waitFor, params DialogResult[] answers)
         {
             var texts = new List<string>();
+            var answered = new HashSet<Form>();
             var field = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
                 .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                Form[] forms;
+                try
                 {
-                    if (field.DeclaringType.IsInstanceOfType(form) && form.Visible && form.DialogResult == DialogResult.None)
-                    {
-                        texts.Add((string)field.GetValue(form));
-                        form.DialogResult = answer;
-                    }
+                    forms = Application.OpenForms.Cast<Form>().Where(f => field.DeclaringType.IsInstanceOfType(f) && f.Visible).ToArray();
+                }
+                catch (InvalidOperationException)
+                {
+                    return;
+                }
+                foreach (var form in forms.Where(answered.Add))
+                {
+                    var answer = answers[Math.Min(texts.Count, answers.Length - 1)];
+                    texts.Add((string)field.GetValue(form));
+                    form.BeginInvoke((Action)(() => form.DialogResult = answer));
                 }
             };
             timer.Start();
             try
             {
                 action();
-                if (waitFor != null)
-                    Assert(WaitFor(waitFor), "waited in vain");
+                Assert(WaitFor(() => waitFor(texts)), "waited in vain, boxes: " + string.Join(" | ", texts));
             }
             finally
             {

@@ -1,6 +1,5 @@
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.Office.Tools.Ribbon;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -12,11 +12,11 @@ using Custom.Utils;
 using Custom.Utils.Enumeration;
 using Custom.Utils.Sqlite;
 using Custom.Utils.Sqlite.Models;
-using WebApi;
-using WebApi.AddMailBlackWhiteListEntry;
-using WebApi.Internal.GetEmailClientAddinSettings;
-using WebApi.Login;
-using WebApi.ReleaseSpamReport;
+using Custom.WebApi;
+using Custom.WebApi.AddMailBlackWhiteListEntry;
+using Custom.WebApi.Internal.GetEmailClientAddinSettings;
+using Custom.WebApi.Login;
+using Custom.WebApi.ReleaseSpamReport;
 using NLog;
 using NLog.Config;
 using NLog.Targets;
@@ -146,26 +146,26 @@ namespace TorriRa.Helper
 
                                 switch ((ListItemType) item.ListItemType)
                                 {
-                                    case ListItemType.BlackList:
+                                    case ListItemType.Blacklist:
                                         title = Translation.btnBlackList_Title;
                                         questionText = Translation.Report_Question_Blacklist;
                                         completedSuccessMessage = Translation.Report_Question_Complete_Success_Blacklist;
                                         completedFailureMessage = Translation.Report_Question_Complete_Failure_Blacklist;
-                                        blackWhiteListType = BlackWhiteListType.BlackList;
+                                        blackWhiteListType = BlackWhiteListType.Blacklist;
                                         ec = ErrorCode.BlackList;
                                         break;
 
-                                    case ListItemType.WhiteList:
+                                    case ListItemType.Whitelist:
                                         title = Translation.btnWhiteList_Title;
                                         questionText = Translation.Report_Question_Whitelist;
                                         completedSuccessMessage = Translation.Report_Question_Complete_Success_Whitelist;
                                         completedFailureMessage = Translation.Report_Question_Complete_Failure_Whitelist;
-                                        blackWhiteListType = BlackWhiteListType.WhiteList;
+                                        blackWhiteListType = BlackWhiteListType.Whitelist;
                                         ec = ErrorCode.WhiteList;
                                         break;
 
                                     default:
-                                        blackWhiteListType = BlackWhiteListType.BlackList;
+                                        blackWhiteListType = BlackWhiteListType.Blacklist;
                                         ec = ErrorCode.BlackList;
                                         break;
                                 }

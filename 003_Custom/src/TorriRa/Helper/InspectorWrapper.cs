@@ -10,6 +10,17 @@ namespace TorriRa.Helper
     {
     private Inspector m_Inspector;
 
+    public InspectorWrapper(Inspector inspector)
+    {
+        m_Inspector = inspector;
+        var mailItem = m_Inspector.CurrentItem as MailItem;
+        if (mailItem != null)
+        {
+            mailItem.Open += MailItem_Open;
+            mailItem.PropertyChange += MailItem_PropertyChange;
+        }
+    }
+
     private void MailItem_Open(ref bool Cancel)
     {
     }
