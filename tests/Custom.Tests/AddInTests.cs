@@ -140,6 +140,7 @@ namespace Custom.Tests
             host.Select(0, 1);
             Assert.Equal("ContextMenuMultipleItems", host.ContextMenuId);
             Assert.Contains("btnBlacklistMultiple", host.ContextMenuItems);
+            Assert.True(host.Control("MenuMultiple").Visible);
             var texts = TestEnv.Answer(() => host.Click("btnBlacklistMultiple"), t => t.Count == 2, DialogResult.Yes, DialogResult.OK);
             Assert.Equal("The senders have been blacklisted.", texts[1]);
 

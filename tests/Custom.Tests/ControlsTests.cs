@@ -41,9 +41,9 @@ namespace Custom.Tests
             frm.Init();
             Assert.True(frm.IsLoggedIn && frm.IsInit);
             frm.Show();
-            frm.PerformGetYearsTask().Wait();
+            var task = frm.PerformGetYearsTask();
             var years = find<ComboBox>(frm, "cbYear");
-            Assert.True(TestEnv.WaitFor(() => years.Items.Count == 3));
+            Assert.True(TestEnv.WaitFor(() => task.IsCompleted && years.Items.Count == 3));
             Assert.Equal("2026;2025", ConfigWrapper.ConfigData.Years.Data);
 
             find<TextBox>(frm, "tbSearch").Text = "Subject:invoice;";
