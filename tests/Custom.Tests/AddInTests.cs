@@ -45,6 +45,8 @@ namespace Custom.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_OldConfigHome);
             NLog.LogManager.Configuration = null;
             Directory.Delete(m_Dir, true);
+            // Office swallows exceptions of ribbon callbacks; the host keeps them.
+            Assert.Empty(m_Host?.Errors ?? new System.Collections.Generic.List<string>());
         }
 
         private static ThisAddIn AddIn
@@ -222,6 +224,7 @@ namespace Custom.Tests
             host.Select();
             var texts = TestEnv.Answer(() => host.Click("btnSpam"), t => t.Count == 1, DialogResult.OK);
             Assert.Equal("Please select at least one mail.", texts[0]);
+            Assert.Empty(AddIn.SqliteAdapter.GetList<ReportItem>());
             texts = TestEnv.Answer(() => host.Click("btnReportRequest"), t => t.Count == 2, DialogResult.Yes, DialogResult.OK);
             Assert.Equal("A spam report can only be requested online.", texts[1]);
             texts = TestEnv.Answer(() => host.Click("btnArchiveShow"), t => t.Count == 1, DialogResult.OK);
