@@ -190,7 +190,6 @@ namespace Custom.Controls
             onUiThread(() =>
             {
                 ArchiveFunctions.SetTextboxText(m_TbSearch, m_SearchData, false);
-                ArchiveFunctions.SetTableValues(m_TableKeys);
                 for (var row = 0; row < m_ValidKeys.Count; row++)
                 {
                     m_TableKeys.GetControlFromPosition(1, row).Text = GetSearchData(m_ValidKeys[row]);

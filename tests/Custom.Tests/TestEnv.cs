@@ -17,13 +17,13 @@ namespace Custom.Tests
     /// </summary>
     internal static class TestEnv
     {
-        public static ApiServer.Server StartServer(out string url)
+        public static ApiServer.Server StartServer(out string url, string dataFile = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            var server = new ApiServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), port);
+            var server = new ApiServer.Server(dataFile ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), port);
             server.Start();
             url = "http://127.0.0.1:" + port + "/";
             return server;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using Custom.Utils;
 using Custom.WebApi;
 using Custom.WebApi.AddMailBlackWhiteListEntry;
@@ -34,27 +33,15 @@ namespace Custom.Tests
         {
             Directory.CreateDirectory(m_Dir);
             File.WriteAllText(Path.Combine(m_Dir, "data.json"), Data);
-            var port = freePort();
-            m_Server = new ApiServer.Server(Path.Combine(m_Dir, "data.json"), port);
-            m_Server.Start();
-            ConfigWrapper.Init(Path.Combine(m_Dir, "config.ini"), null);
-            ConfigWrapper.ConfigData.Api.Url = "http://127.0.0.1:" + port + "/";
-            useCredentials("alice@example.com", "a-pw");
+            string url;
+            m_Server = TestEnv.StartServer(out url, Path.Combine(m_Dir, "data.json"));
+            TestEnv.UseApi(m_Dir, url, "alice@example.com", "a-pw");
         }
 
         public void Dispose()
         {
             m_Server.Dispose();
             Directory.Delete(m_Dir, true);
-        }
-
-        private static int freePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static void useCredentials(string username, string password)
