@@ -53,7 +53,7 @@ namespace Custom.Controls
             m_BtnPrivate = new Button { Name = "btnPrivate", Text = "Private", Enabled = false };
             top.Controls.AddRange(new Control[] { m_TbSearch, btnSearch, m_CbYear, m_BtnPrivate });
             AcceptButton = btnSearch;
-            btnSearch.Click += (s, e) => { m_SearchData = parseSearchText(); PerformSearchTask(); };
+            btnSearch.Click += (s, e) => { m_SearchData = parseSearchText(); showSearchData(); PerformSearchTask(); };
             m_BtnPrivate.Click += (s, e) => markSelectedPrivate();
 
             m_TableKeys = new TableLayoutPanel { Dock = DockStyle.Left, Width = 200, ColumnCount = 2 };

@@ -52,6 +52,7 @@ namespace Custom.Tests
             Assert.True(TestEnv.WaitFor(() => frm.GetSearchCount() == 1 && list.Items.Count == 1));
             Assert.Contains("Your invoice", list.Items[0].Text);
             Assert.Equal("invoice", frm.GetSearchData("Subject"));
+            Assert.Equal("invoice", find<Label>(frm, "label_12").Text);
 
             frm.ResetSearch();
             frm.SetSearchData("Body", "lunch");
