@@ -53,7 +53,7 @@ namespace Custom.Controls
             m_BtnPrivate = new Button { Name = "btnPrivate", Text = "Private", Enabled = false };
             top.Controls.AddRange(new Control[] { m_TbSearch, btnSearch, m_CbYear, m_BtnPrivate });
             AcceptButton = btnSearch;
-            btnSearch.Click += (s, e) => { m_SearchData = parseSearchText(); showSearchData(); PerformSearchTask(); };
+            btnSearch.Click += (s, e) => { m_SearchData = parseSearchText(); showSearchData(false); PerformSearchTask(); };
             m_BtnPrivate.Click += (s, e) => markSelectedPrivate();
 
             m_TableKeys = new TableLayoutPanel { Dock = DockStyle.Left, Width = 200, ColumnCount = 2 };
@@ -185,11 +185,14 @@ namespace Custom.Controls
             return retVal;
         }
 
-        private void showSearchData()
+        private void showSearchData(bool withTextbox = true)
         {
             onUiThread(() =>
             {
-                ArchiveFunctions.SetTextboxText(m_TbSearch, m_SearchData, false);
+                if (withTextbox)
+                {
+                    ArchiveFunctions.SetTextboxText(m_TbSearch, m_SearchData, false);
+                }
                 for (var row = 0; row < m_ValidKeys.Count; row++)
                 {
                     m_TableKeys.GetControlFromPosition(1, row).Text = GetSearchData(m_ValidKeys[row]);
@@ -229,7 +232,7 @@ namespace Custom.Controls
         private void keyLabel_Click(object sender, EventArgs e)
         {
             var row = m_TableKeys.GetRow((Control)sender);
-            m_TbSearch.AppendText(m_ValidKeys[row] + ":");
+            m_TbSearch.AppendText((m_TbSearch.Text.Length == 0 || m_TbSearch.Text.EndsWith(";") ? "" : ";") + m_ValidKeys[row] + ":");
             m_TbSearch.Focus();
         }
 

@@ -54,6 +54,23 @@ namespace Custom.Tests
             Assert.Equal("invoice", frm.GetSearchData("Subject"));
             Assert.Equal("invoice", find<Label>(frm, "label_12").Text);
 
+            find<TextBox>(frm, "tbSearch").Text = "Friday";
+            for (var i = 0; i < 2; i++)
+            {
+                list.Items.Clear();
+                find<Button>(frm, "btnSearch").PerformClick();
+                Assert.True(TestEnv.WaitFor(() => list.Items.Count == 2 && frm.GetSearchCount() == 2));
+            }
+            find<TextBox>(frm, "tbSearch").Text = "From:shop@example.net";
+            typeof(Label).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(find<Label>(frm, "label_02"), new object[] { EventArgs.Empty });
+            find<TextBox>(frm, "tbSearch").AppendText("invoice");
+            list.Items.Clear();
+            find<Button>(frm, "btnSearch").PerformClick();
+            Assert.True(TestEnv.WaitFor(() => list.Items.Count == 1 && frm.GetSearchCount() == 1));
+            Assert.Equal("shop@example.net", find<Label>(frm, "label_10").Text);
+            Assert.Equal("invoice", find<Label>(frm, "label_12").Text);
+
             frm.ResetSearch();
             frm.SetSearchData("Body", "lunch");
             Assert.Equal("Body:lunch", find<TextBox>(frm, "tbSearch").Text);
