@@ -35,16 +35,16 @@ namespace Custom.Utils
                 {
                     if (key.Contains(":"))
                     {
-                        retVal.Add(arrParams[0], string.Empty);
+                        retVal[arrParams[0]] = string.Empty;
                     }
                     else
                     {
-                        retVal.Add(string.Empty, arrParams[0]);
+                        retVal[string.Empty] = arrParams[0];
                     }
                 }
                 else if (arrParams.Length == 2)
                 {
-                    retVal.Add(arrParams[0], arrParams[1]);
+                    retVal[arrParams[0]] = arrParams[1];
                 }
             }
             return retVal;

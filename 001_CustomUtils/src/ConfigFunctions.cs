@@ -25,13 +25,15 @@ namespace Custom.Utils
             var retVal = string.Empty;
             try
             {
-                RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(String.Format(@"Software\Microsoft\Office\Outlook\Addins\{0}", Settings.Default.SetupName), RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.QueryValues);
-                if (key != null)
+                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(String.Format(@"Software\Microsoft\Office\Outlook\Addins\{0}", Settings.Default.SetupName), RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.QueryValues))
                 {
-                    var val = key.GetValue("Version");
-                    if (val != null)
+                    if (key != null)
                     {
-                        retVal = String.Format("Version: {0}", val);
+                        var val = key.GetValue("Version");
+                        if (val != null)
+                        {
+                            retVal = String.Format("Version: {0}", val);
+                        }
                     }
                 }
             }

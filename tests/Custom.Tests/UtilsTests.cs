@@ -94,6 +94,10 @@ namespace Custom.Tests
             Assert.Equal("", dict["To"]);
             Assert.False(dict.ContainsKey("x"));
             Assert.Equal("", ArchiveFunctions.ParseEmptyKeyData(ArchiveFunctions.ParseData("")));
+            // A key or free text given twice: the last one counts.
+            var twice = ArchiveFunctions.ParseData("From:a;one;From:b;two");
+            Assert.Equal("b", twice["From"]);
+            Assert.Equal("two", ArchiveFunctions.ParseEmptyKeyData(twice));
 
             var valid = ArchiveFunctions.ParseValidKeys(dict, new List<string> { "To", "Subject", "From" });
             Assert.Equal(new[] { "To", "Subject" }, valid.Keys.ToArray());
