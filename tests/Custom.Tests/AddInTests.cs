@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading;
 using System.Windows.Forms;
 using Custom.Utils;
 using Custom.Utils.Enumeration;
@@ -102,6 +103,10 @@ namespace Custom.Tests
             Assert.True(host.Control("btnArchiveShow").Enabled);
             Assert.False(host.NewMail().Control("btnEncryption").Enabled);
             Assert.Equal("bob@example.com", ConfigWrapper.GetConfigData(ConfigWrapper.IniPath, null).Api.Username);
+
+            // Back online, the timer updates the ribbon again while the user is still logged in.
+            AddInFunctions.UpdateRibbonTask(AddIn.GetArchiveForm, frm, AddIn.GetCustomRibbon, CancellationToken.None).Wait();
+            Assert.True(AddIn.GetCustomRibbon.ControlAttributes.BtnSendArchive.IsEnabled);
         }
 
         [Theory]
@@ -190,6 +195,9 @@ namespace Custom.Tests
             Assert.NotSame(icon, AddIn.GetCustomRibbon.ControlAttributes.BtnEncrypt.Icon);
             Assert.Equal("CRYPT+NOSIGN", AddInFunctions.GetMailProperty(compose.Mail, "X-vellarel-plugin"));
             compose.Click("btnSigning");
+            var other = host.NewMail();
+            other.Click("btnEncryption");
+            Assert.Equal("CRYPT+NOSIGN", AddInFunctions.GetMailProperty(other.Mail, "X-vellarel-plugin"));
             compose.To = "dave@example.org";
             compose.Subject = "Plans";
             compose.Send();
@@ -237,6 +245,19 @@ namespace Custom.Tests
             Assert.Equal("ann@example.net", queued.Addresses);
             Assert.Equal((int)ListItemType.Whitelist, queued.ListItemType);
             Assert.Empty(AddIn.SqliteAdapter.GetList<RequestReportItem>());
+
+            // Back online, a report whose file can't be written doesn't stop the ones after it.
+            host.Select(0, 1);
+            TestEnv.Answer(() => host.Click("btnSpam"), t => t.Count == 2, DialogResult.Yes, DialogResult.OK);
+            var dataDir = Path.GetDirectoryName(AddIn.GetSqlitePath);
+            Directory.CreateDirectory(Path.Combine(dataDir, "mail" + AddIn.SqliteAdapter.GetList<ReportItem>().First().Id + ".msg"));
+            AddInFunctions.SendReportTask(AddIn.GetSqlitePath, AddIn.SqliteAdapter, AddIn.Application.Session, AddIn.Logger, null).Wait();
+            Assert.Single(host.Outbox);
+
+            // A mail that can't be saved isn't queued.
+            Directory.CreateDirectory(Path.Combine(dataDir, "mail.msg"));
+            TestEnv.Answer(() => host.Click("btnSpam"), t => t.Count == 2, DialogResult.Yes, DialogResult.OK);
+            Assert.Empty(AddIn.SqliteAdapter.GetList<ReportItem>());
         }
 
         [Fact]

@@ -256,6 +256,7 @@ namespace Custom.Ribbon
 
             var originalState = getMailItemValue("IsEncryptChosen");
             IsEncryptChosen = !Convert.ToBoolean(originalState);
+            IsSignChosen = Convert.ToBoolean(getMailItemValue("IsSignChosen"));
 
             setButtonUI(ControlAttributes.BtnEncrypt, ButtonType.BT_Encrypt, IsEncryptChosen);
 
@@ -270,6 +271,7 @@ namespace Custom.Ribbon
 
             var originalState = getMailItemValue("IsSignChosen");
             IsSignChosen = !Convert.ToBoolean(originalState);
+            IsEncryptChosen = Convert.ToBoolean(getMailItemValue("IsEncryptChosen"));
 
             setButtonUI(ControlAttributes.BtnSign, ButtonType.BT_Sign, IsSignChosen);
 
@@ -504,9 +506,12 @@ namespace Custom.Ribbon
             var application = Globals.ThisAddIn.Application;
             Selection selection = application.ActiveExplorer().Selection;
             var resultList = new List<string>();
-            foreach (MailItem item in selection)
+            foreach (var item in selection)
             {
-                resultList.Add(item.SenderEmailAddress);
+                if (item is MailItem)
+                {
+                    resultList.Add((item as MailItem).SenderEmailAddress);
+                }
             }
             return resultList;
         }
@@ -989,6 +994,7 @@ namespace Custom.Ribbon
                         catch (Exception exc)
                         {
                             logger.Error(exc);
+                            continue;
                         }
                         try
                         {
@@ -997,6 +1003,7 @@ namespace Custom.Ribbon
                         catch (Exception exc)
                         {
                             logger.Error(exc);
+                            continue;
                         }
                         try
                         {
@@ -1067,7 +1074,7 @@ namespace Custom.Ribbon
             string questionText, completeSuccessText, completeFailureText, messageTitleText;
             GetReportText(type, out questionText, out completeSuccessText, out completeFailureText, out messageTitleText);
 
-            var count = getSelectedMailsCount();
+            var count = getSelectedMailAddresses().Count;
             if (count > 0)
             {
                 var dr = MessageBox.Show(questionText, messageTitleText,

@@ -260,7 +260,7 @@ namespace TorriRa.Helper
                         {
                             logger.Error(ex);
 
-                            return;
+                            continue;
                         }
 
                         try
@@ -437,8 +437,8 @@ namespace TorriRa.Helper
                 else
                 {
                     if (!string.IsNullOrEmpty(ConfigWrapper.ConfigData.Api.Username) &&
-                        !string.IsNullOrEmpty(ConfigWrapper.ConfigData.Api.Username) &&
-                        !string.IsNullOrEmpty(ConfigWrapper.ConfigData.Api.Username))
+                        !string.IsNullOrEmpty(ConfigWrapper.ConfigData.Api.Password) &&
+                        !string.IsNullOrEmpty(ConfigWrapper.ConfigData.Api.Url))
                     {
                         // Need to login
                         WebApiWrapper.ApiHandler.Timeout = ConfigWrapper.ConfigData.Api.LoginTimeout;
@@ -454,7 +454,8 @@ namespace TorriRa.Helper
                     token.ThrowIfCancellationRequested();
                 }
 
-                if (bLogin && (respLogin != null) && (respLogin.result != null) && (respLogin.result.type == 1))
+                // Already logged in (respLogin stays null): the settings are fetched all the same.
+                if (bLogin && ((respLogin == null) || ((respLogin.result != null) && (respLogin.result.type == 1))))
                 {
                     bGetEmailClientAddInSettings =
                         WebApiWrapper.DoGetEmailClientAddinSettings(2, out respGetEmailClientAddinSettings, out exStr);
