@@ -105,7 +105,8 @@ namespace Custom.Tests
             Assert.Equal("bob@example.com", ConfigWrapper.GetConfigData(ConfigWrapper.IniPath, null).Api.Username);
 
             // Back online, the timer updates the ribbon again while the user is still logged in.
-            AddInFunctions.UpdateRibbonTask(AddIn.GetArchiveForm, frm, AddIn.GetCustomRibbon, CancellationToken.None).Wait();
+            var update = AddInFunctions.UpdateRibbonTask(AddIn.GetArchiveForm, frm, AddIn.GetCustomRibbon, CancellationToken.None);
+            Assert.True(TestEnv.WaitFor(() => update.IsCompleted));
             Assert.True(AddIn.GetCustomRibbon.ControlAttributes.BtnSendArchive.IsEnabled);
         }
 
@@ -251,7 +252,8 @@ namespace Custom.Tests
             TestEnv.Answer(() => host.Click("btnSpam"), t => t.Count == 2, DialogResult.Yes, DialogResult.OK);
             var dataDir = Path.GetDirectoryName(AddIn.GetSqlitePath);
             Directory.CreateDirectory(Path.Combine(dataDir, "mail" + AddIn.SqliteAdapter.GetList<ReportItem>().First().Id + ".msg"));
-            AddInFunctions.SendReportTask(AddIn.GetSqlitePath, AddIn.SqliteAdapter, AddIn.Application.Session, AddIn.Logger, null).Wait();
+            var send = AddInFunctions.SendReportTask(AddIn.GetSqlitePath, AddIn.SqliteAdapter, AddIn.Application.Session, AddIn.Logger, null);
+            Assert.True(TestEnv.WaitFor(() => send.IsCompleted));
             Assert.Single(host.Outbox);
 
             // A mail that can't be saved isn't queued.
