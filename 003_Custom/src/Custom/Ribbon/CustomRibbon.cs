@@ -1074,8 +1074,8 @@ namespace Custom.Ribbon
             string questionText, completeSuccessText, completeFailureText, messageTitleText;
             GetReportText(type, out questionText, out completeSuccessText, out completeFailureText, out messageTitleText);
 
-            var count = getSelectedMailAddresses().Count;
-            if (count > 0)
+            var resultList = getSelectedMailAddresses();
+            if (resultList.Count > 0)
             {
                 var dr = MessageBox.Show(questionText, messageTitleText,
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -1090,8 +1090,6 @@ namespace Custom.Ribbon
                     {
                         type2 = ListItemType.Whitelist;
                     }
-
-                    var resultList = getSelectedMailAddresses();
 
                     var list = new ListItem
                     {
