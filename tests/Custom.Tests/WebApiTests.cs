@@ -79,7 +79,7 @@ namespace Custom.Tests
 
             m_Server.Stop();
             LoginResponse response;
-            Assert.False(WebApiWrapper.DoLogin(2, out response, out errorMsg));
+            Assert.False(WebApiWrapper.DoLogin((int)LoginRequestLanguage.German, out response, out errorMsg));
             Assert.Equal(Status.HttpError, response.response.Status);
             Assert.Equal((HttpStatusCode)0, response.response.StatusCode);
             Assert.NotNull(response.error);

@@ -35,9 +35,7 @@ namespace TorriRa.Helper
         {
             WinApi.InternetConnectionState_e state = 0;
 
-            var bConnected = WinApi.InternetGetConnectedState(ref state, 0);
-
-            return bConnected;
+            return WinApi.InternetGetConnectedState(ref state, 0);
         }
 
         internal static Logger CreateLoggerInstance(string loggerPath, string minLogLevel = "debug")
@@ -95,9 +93,7 @@ namespace TorriRa.Helper
 
             LogManager.Configuration = logConfig;
 
-            var logger = LogManager.GetLogger("CustomLoggerInstance");
-
-            return logger;
+            return LogManager.GetLogger("CustomLoggerInstance");
         }
 
         internal static Timer CreateTimerInstance(double interval)
@@ -120,7 +116,7 @@ namespace TorriRa.Helper
         internal static Task BlackWhiteListTask(ArchiveViewerForm frmArchive, CustomSqliteAdapter sqliteAdapter,
             OfficeWin32Window windowOwner)
         {
-            var blackWhiteListTask = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 if (frmArchive != null)
                 {
@@ -133,7 +129,6 @@ namespace TorriRa.Helper
                             string[] addresses = null;
                             var outError = string.Empty;
                             var completedSuccessMessage = string.Empty;
-                            var questionText = string.Empty;
                             var completedFailureMessage = string.Empty;
                             var title = string.Empty;
                             var ec = ErrorCode.WhiteList;
@@ -148,7 +143,6 @@ namespace TorriRa.Helper
                                 {
                                     case ListItemType.Blacklist:
                                         title = Translation.btnBlackList_Title;
-                                        questionText = Translation.Report_Question_Blacklist;
                                         completedSuccessMessage = Translation.Report_Question_Complete_Success_Blacklist;
                                         completedFailureMessage = Translation.Report_Question_Complete_Failure_Blacklist;
                                         blackWhiteListType = BlackWhiteListType.Blacklist;
@@ -157,7 +151,6 @@ namespace TorriRa.Helper
 
                                     case ListItemType.Whitelist:
                                         title = Translation.btnWhiteList_Title;
-                                        questionText = Translation.Report_Question_Whitelist;
                                         completedSuccessMessage = Translation.Report_Question_Complete_Success_Whitelist;
                                         completedFailureMessage = Translation.Report_Question_Complete_Failure_Whitelist;
                                         blackWhiteListType = BlackWhiteListType.Whitelist;
@@ -182,7 +175,7 @@ namespace TorriRa.Helper
 
                                 for (var i = 0; i < addresses.Length; i++)
                                 {
-                                    if (WebApiWrapper.DoBlackWhiteList(addresses[i], blackWhiteListType, 1, out resp,
+                                    if (WebApiWrapper.DoBlackWhiteList(addresses[i], blackWhiteListType, (int)BlackWhiteListScope.Domain, out resp,
                                             out outError))
                                     {
                                         addresses[i] = null;
@@ -221,8 +214,6 @@ namespace TorriRa.Helper
                     }
                 }
             });
-
-            return blackWhiteListTask;
         }
 
         /// <summary>
@@ -237,7 +228,7 @@ namespace TorriRa.Helper
         internal static Task SendReportTask(string sqlitePath, CustomSqliteAdapter sqliteAdapter,
             Microsoft.Office.Interop.Outlook.NameSpace session, Logger logger, OfficeWin32Window windowOwner)
         {
-            var sendReportTask = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 var lstReportItem = sqliteAdapter.GetAndDeleteList<ReportItem>();
 
@@ -323,8 +314,6 @@ namespace TorriRa.Helper
                     }
                 }
             });
-
-            return sendReportTask;
         }
 
         /// <summary>
@@ -337,7 +326,7 @@ namespace TorriRa.Helper
         internal static Task RequestSpamReportTask(ArchiveViewerForm frmArchive, CustomSqliteAdapter sqliteAdapter,
             OfficeWin32Window windowOwner)
         {
-            var requestSpamReport = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 if (frmArchive != null)
                 {
@@ -357,7 +346,7 @@ namespace TorriRa.Helper
 
                                 ReleaseSpamReportResponse resp;
 
-                                if (WebApiWrapper.DoSpamReportRequest(1, out resp, out outError))
+                                if (WebApiWrapper.DoSpamReportRequest((int)ReleaseSpamReportLanguage.German, out resp, out outError))
                                 {
                                     if ((resp.error.code == 200) || (resp.error.code == 0))
                                     {
@@ -399,8 +388,6 @@ namespace TorriRa.Helper
                     }
                 }
             });
-
-            return requestSpamReport;
         }
 
         /// <summary>
@@ -423,7 +410,7 @@ namespace TorriRa.Helper
 
             var exStr = string.Empty;
 
-            var updateRibbon = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 if (token.IsCancellationRequested)
                 {
@@ -443,7 +430,7 @@ namespace TorriRa.Helper
                         // Need to login
                         WebApiWrapper.ApiHandler.Timeout = ConfigWrapper.ConfigData.Api.LoginTimeout;
 
-                        frmArchive.IsLoggedIn = bLogin = WebApiWrapper.DoLogin(2, out respLogin, out exStr);
+                        frmArchive.IsLoggedIn = bLogin = WebApiWrapper.DoLogin((int)LoginRequestLanguage.German, out respLogin, out exStr);
 
                         WebApiWrapper.ApiHandler.Timeout = ConfigWrapper.ConfigData.Api.Timeout;
                     }
@@ -576,9 +563,6 @@ namespace TorriRa.Helper
                     token.ThrowIfCancellationRequested();
                 }
             }, token, TaskContinuationOptions.LongRunning, TaskScheduler.Current);
-
-
-            return updateRibbon;
         }
 
         /// <summary>
