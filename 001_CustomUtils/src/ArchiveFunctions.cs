@@ -75,7 +75,6 @@ namespace Custom.Utils
         public static string GetDictValueAtCarretPos(int carretPos, Dictionary<string, string> dictData)
         {
             var current = 0;
-            var row = 0;
             foreach (var key in dictData)
             {
                 current += key.Key.Length + key.Value.Length + 2;//:;
@@ -83,14 +82,12 @@ namespace Custom.Utils
                 {
                     return key.Value;
                 }
-                row++;
             }
             return string.Empty;
         }
         public static string GetDictKeyByCarretPos(int carretPos, Dictionary<string, string> dictData)
         {
             var current = 0;
-            var row = 0;
             foreach (var key in dictData)
             {
                 current += key.Key.Length + key.Value.Length + 2;//:;
@@ -98,7 +95,6 @@ namespace Custom.Utils
                 {
                     return key.Key;
                 }
-                row++;
             }
             return string.Empty;
         }

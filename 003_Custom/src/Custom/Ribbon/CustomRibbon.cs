@@ -849,7 +849,6 @@ namespace Custom.Ribbon
             {
                 var currentWindow = Globals.ThisAddIn.Application.ActiveWindow();
                 var win32Owner = new OfficeWin32Window(currentWindow);
-                var handle = win32Owner.Handle;
 
                 var window = Globals.ThisAddIn.Application.ActiveExplorer();
 
@@ -868,16 +867,16 @@ namespace Custom.Ribbon
             if (dr == System.Windows.Forms.DialogResult.Yes)
             {
                 var bwType = WebApi.AddMailBlackWhiteListEntry.BlackWhiteListType.Whitelist;
-                var type2 = ListItemType.Whitelist;
+                var listItemType = ListItemType.Whitelist;
                 if (type == ButtonType.BT_Blacklist)
                 {
                     bwType = WebApi.AddMailBlackWhiteListEntry.BlackWhiteListType.Blacklist;
-                    type2 = ListItemType.Blacklist;
+                    listItemType = ListItemType.Blacklist;
                 }
                 else if (type == ButtonType.BT_Whitelist)
                 {
                     bwType = WebApi.AddMailBlackWhiteListEntry.BlackWhiteListType.Whitelist;
-                    type2 = ListItemType.Whitelist;
+                    listItemType = ListItemType.Whitelist;
                 }
 
                 var resultList = getSelectedMailAddresses();
@@ -901,7 +900,7 @@ namespace Custom.Ribbon
                             var list = new ListItem
                             {
                                 Addresses = string.Join(";", resultList.ToArray()),
-                                ListItemType = (int)type2
+                                ListItemType = (int)listItemType
                             };
                             list.Id = adapter.Insert(list);
                         }
@@ -1081,20 +1080,20 @@ namespace Custom.Ribbon
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (dr == System.Windows.Forms.DialogResult.Yes)
                 {
-                    var type2 = ListItemType.Whitelist;
+                    var listItemType = ListItemType.Whitelist;
                     if (type == ButtonType.BT_Blacklist)
                     {
-                        type2 = ListItemType.Blacklist;
+                        listItemType = ListItemType.Blacklist;
                     }
                     else if (type == ButtonType.BT_Whitelist)
                     {
-                        type2 = ListItemType.Whitelist;
+                        listItemType = ListItemType.Whitelist;
                     }
 
                     var list = new ListItem
                     {
                         Addresses = string.Join(";", resultList.ToArray()),
-                        ListItemType = (int)type2
+                        ListItemType = (int)listItemType
                     };
                     list.Id = Globals.ThisAddIn.SqliteAdapter.Insert(list);
                     if (!Globals.ThisAddIn.IsConnected)
