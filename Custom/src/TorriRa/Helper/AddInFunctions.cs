@@ -129,7 +129,6 @@ namespace TorriRa.Helper
                             string[] addresses = null;
                             var outError = string.Empty;
                             var completedSuccessMessage = string.Empty;
-                            var completedFailureMessage = string.Empty;
                             var title = string.Empty;
                             var ec = ErrorCode.WhiteList;
 
@@ -144,7 +143,6 @@ namespace TorriRa.Helper
                                     case ListItemType.Blacklist:
                                         title = Translation.btnBlackList_Title;
                                         completedSuccessMessage = Translation.Report_Question_Complete_Success_Blacklist;
-                                        completedFailureMessage = Translation.Report_Question_Complete_Failure_Blacklist;
                                         blackWhiteListType = BlackWhiteListType.Blacklist;
                                         ec = ErrorCode.BlackList;
                                         break;
@@ -152,7 +150,6 @@ namespace TorriRa.Helper
                                     case ListItemType.Whitelist:
                                         title = Translation.btnWhiteList_Title;
                                         completedSuccessMessage = Translation.Report_Question_Complete_Success_Whitelist;
-                                        completedFailureMessage = Translation.Report_Question_Complete_Failure_Whitelist;
                                         blackWhiteListType = BlackWhiteListType.Whitelist;
                                         ec = ErrorCode.WhiteList;
                                         break;
